@@ -7,6 +7,7 @@ using Torpeedo.Habbo_Hotel.Artificial_Intelligence;
 using Torpeedo.Habbo_Hotel.Artificial_Intelligence.Pets;
 using Torpeedo.Habbo_Hotel.Catalogue;
 using Torpeedo.Habbo_Hotel.Help_Tool;
+using Torpeedo.Habbo_Hotel.Legacy;
 using Torpeedo.Habbo_Hotel.Rooms;
 using Torpeedo.Habbo_Hotel.Sessions;
 using Torpeedo.Habbo_Hotel.Users;

@@ -1,0 +1,10 @@
+using System;
+
+namespace Torpeedo.Habbo_Hotel.Rooms
+{
+    public class RoomCategory
+    {
+        public int ID;
+        public string Name;
+    }
+}
