@@ -144,7 +144,8 @@ namespace Torpeedo.Tests
             string All = Received.ToString();
             Received.Clear();
             List<string> Messages = new List<string>(All.Split((char)1));
-            Messages.RemoveAt(Messages.Count - 1);
+            if (Messages[Messages.Count - 1] == "")
+                Messages.RemoveAt(Messages.Count - 1);
             return Messages;
         }
 

@@ -40,7 +40,14 @@ namespace Torpeedo.Net
             // One receive reads at most 1024 bytes.
             this.dataBuffer = new byte[1024];
             this.messageHandler = new gameMessageHandler(this);
+        }
 
+
+        /// <summary>
+        /// Starts reading, once the connection manager holds the connection.
+        /// </summary>
+        internal void Start()
+        {
             try
             {
                 // Starts the first read; each dataArrival starts the next one.

@@ -92,6 +92,7 @@ namespace Torpeedo.Net
                 connectionCounter++;
                 gameConnection newConnection = new gameConnection(connectionCounter, newClient);
                 Connections.Add(newConnection.connectionID, newConnection);
+                newConnection.Start();
 
                 Environment.GetLog().writeLine("Created connection (" + newConnection.connectionID + ") for "
                     + newConnection.IP + ".");

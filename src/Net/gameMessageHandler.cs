@@ -167,7 +167,7 @@ namespace Torpeedo.Net
                         serverMessage1.appendWiredVL64(1);
                         Connection.sendMessage(serverMessage1);
 
-                        Connection.sendMessage("GGH\x01" + "GJRGIhCJb[");
+                        Connection.sendMessage("GGH\x01" + "GJRGIhCJb[\x01");
 
                         serverMessage1 = new serverMessage("HS");
                         Connection.sendMessage(serverMessage1);
