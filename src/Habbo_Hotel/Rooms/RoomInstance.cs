@@ -211,8 +211,9 @@ namespace Torpeedo.Habbo_Hotel.Rooms
         }
 
         /// <summary>
-        /// One tick: each walking user ends the step it took, then stands on its goal or takes
-        /// the next step; then the statuses of the users that must update go to the room.
+        /// One tick: users whose connection has ended leave; each walking user ends the step it
+        /// took, then stands on its goal or takes the next step; then the statuses of the users
+        /// that must update go to the room.
         /// </summary>
         private void runCycle(object State)
         {
@@ -220,6 +221,7 @@ namespace Torpeedo.Habbo_Hotel.Rooms
             {
                 lock (Users)
                 {
+                    Users.RemoveAll(Unit => gameConnectionManager.getConnection(Unit.connectionID) == null);
                     foreach (RoomUser Unit in Users)
                     {
                         if (Unit.GoalX == -1)
