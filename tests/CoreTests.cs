@@ -189,7 +189,7 @@ namespace Torpeedo.Tests
         }
 
         [Fact]
-        public void PublicCalls_FindMembersRightsAndConnections()
+        public void PublicCalls_FindMembersRightsConnectionsAndSendErrors()
         {
             int ID = TestServer.Member(out string Name, Role: 3);
             int RoomID = TestServer.Room(Name);
@@ -212,7 +212,17 @@ namespace Torpeedo.Tests
                 Assert.Equal(new[] { 5, 7 }, dataHandling.dColToArray(Table.Columns[0], null));
             }
 
-            Assert.Null(gameConnectionManager.getConnection(int.MaxValue));
+            Client Client = new Client();
+            Client.Ask("CN", "", "DA");
+            int Newest = 100000;
+            while (gameConnectionManager.getConnection(Newest) == null)
+                Newest--;
+            gameConnectionManager.getConnection(Newest).messageHandler.sendLocalError("oops");
+            Client.Read("@a");
+            Assert.Contains("@aoops", Client.Messages());
+            Client.Dispose();
+            Thread.Sleep(300);
+            Assert.Null(gameConnectionManager.getConnection(Newest));
         }
     }
 }
