@@ -59,6 +59,18 @@ namespace Torpeedo.Tests
         }
 
         [Fact]
+        public void Start_ExitsWithAMessageWhenThePortIsTaken()
+        {
+            TestServer.Value("SELECT 1");
+            System.Diagnostics.Process Server = System.Diagnostics.Process.Start(
+                new System.Diagnostics.ProcessStartInfo("dotnet", "Torpeedo.dll settings.ini") { RedirectStandardOutput = true });
+            string Output = Server.StandardOutput.ReadToEnd();
+            Server.WaitForExit();
+            Assert.Equal(1, Server.ExitCode);
+            Assert.Contains("[ERROR] The game connection listener could not be started.", Output);
+        }
+
+        [Fact]
         public void CN_GetsTheSettings()
         {
             using (Client Client = new Client())
