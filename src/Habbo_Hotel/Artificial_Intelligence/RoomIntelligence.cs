@@ -26,7 +26,20 @@ namespace Torpeedo.Habbo_Hotel.Artificial_Intelligence
         {
             this.Room = Room;
             foreach (Pet Pet in PetsManager.readPets("roomid = @value", Room.RoomInfo.RoomID))
-                AddPet(Pet.PetID, Pet.X, Pet.Y, false);
+                addUnit(Pet);
+        }
+
+        /// <summary>
+        /// Gives the pet a unit id and puts it in the room, in place of an earlier copy.
+        /// </summary>
+        private void addUnit(Pet Pet)
+        {
+            Pet.RoomPetID = Room.nextUnitID();
+            lock (Pets)
+            {
+                Pets.RemoveAll(Other => Other.PetID == Pet.PetID);
+                Pets.Add(Pet);
+            }
         }
 
         internal List<Pet> getPets()
@@ -46,12 +59,7 @@ namespace Torpeedo.Habbo_Hotel.Artificial_Intelligence
             Pet Pet = PetsManager.getPet(petID);
             Pet.X = X;
             Pet.Y = Y;
-            Pet.RoomPetID = Room.nextUnitID();
-            lock (Pets)
-            {
-                Pets.RemoveAll(Other => Other.PetID == petID);
-                Pets.Add(Pet);
-            }
+            addUnit(Pet);
 
             if (Placed)
             {

@@ -165,8 +165,7 @@ namespace Torpeedo.Habbo_Hotel.Rooms
                     if (onlyUpdated && !Unit.MustUpdate)
                         continue;
                     Unit.MustUpdate = false;
-                    Statuses.Append(Unit.RoomUserID + " " + Unit.X + "," + Unit.Y + "," + Interactor.heightAt(Unit.X, Unit.Y) + "," +
-                        Unit.Rotation + "," + Unit.Rotation + "/");
+                    Statuses.Append(positionStatus(Unit.RoomUserID, Unit.X, Unit.Y, Unit.Rotation));
                     foreach (RoomUser.RoomUserStatus Status in Unit.SpecialStates.Values)
                         Statuses.Append(Status.Name + (Status.Data != "" ? " " + Status.Data : "") + "/");
                     Statuses.Append(Convert.ToChar(13));
@@ -175,9 +174,14 @@ namespace Torpeedo.Habbo_Hotel.Rooms
             if (!onlyUpdated)
             {
                 foreach (Pet Pet in Intelligence.getPets())
-                    Statuses.Append(Pet.RoomPetID + " " + Pet.X + "," + Pet.Y + "," + Interactor.heightAt(Pet.X, Pet.Y) + ",0,0/" + Convert.ToChar(13));
+                    Statuses.Append(positionStatus(Pet.RoomPetID, Pet.X, Pet.Y, 0) + Convert.ToChar(13));
             }
             return Statuses.ToString();
+        }
+
+        private string positionStatus(int UnitID, int X, int Y, int Rotation)
+        {
+            return UnitID + " " + X + "," + Y + "," + Interactor.heightAt(X, Y) + "," + Rotation + "," + Rotation + "/";
         }
 
         /// <summary>

@@ -193,10 +193,11 @@ namespace Torpeedo.Habbo_Hotel.Rooms
                 return;
             serverMessage Message = new serverMessage(Added ? "A]" : "A_");
             Message.Append(floorEntry(Item));
+            gameConnection Connection = gameConnectionManager.getConnection(connectionID);
             if (toRoom)
                 Room.RoomBroadcast(Message);
-            else if (gameConnectionManager.getConnection(connectionID) != null)
-                gameConnectionManager.getConnection(connectionID).sendMessage(Message);
+            else if (Connection != null)
+                Connection.sendMessage(Message);
         }
 
         /// <summary>
