@@ -1,15 +1,10 @@
-using Torpeedo.Net;
 using Xunit;
+using static Torpeedo.Tests.TestServer;
 
 namespace Torpeedo.Tests
 {
     public class CatalogueTests
     {
-        private static string V(int n)
-        {
-            return Encoding.encodeVL64(n);
-        }
-
         private static int Page(string Name, int Parent, int Role, string Layout = "default_3x3")
         {
             return TestServer.Sql("INSERT INTO catalogue_pages (parentid, minrole, name, layout, headline, teaser, text, moredetails, extradata) VALUES (@p0, @p1, @p2, @p3, 'Head', 'Teaser', 'Text', 'More', 'Extra')",

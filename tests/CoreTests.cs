@@ -9,16 +9,12 @@ using Torpeedo.Habbo_Hotel.Users;
 using Torpeedo.Net;
 using Torpeedo.Storage;
 using Xunit;
+using static Torpeedo.Tests.TestServer;
 
 namespace Torpeedo.Tests
 {
     public class CoreTests
     {
-        private static string VL64(int Value)
-        {
-            return Encoding.encodeVL64(Value);
-        }
-
         [Fact]
         public void Listener_AnswersThePolicyRequestAndEveryMessageOfARead()
         {
@@ -129,7 +125,7 @@ namespace Torpeedo.Tests
                 Assert.Equal(ID + "\x02" + Name + "\x02hd-180-1\x02M\x02hello\x02H\x02HIPBK", Client.Ask("@G", "", "@E"));
                 Client.Send("@H");
                 Client.Read("Fd");
-                Assert.Equal(new List<string> { "@F120.0", "Fv" + VL64(25), "DzHH", "FdH" }, Client.Messages());
+                Assert.Equal(new List<string> { "@F120.0", "Fv" + V(25), "DzHH", "FdH" }, Client.Messages());
             }
         }
 
@@ -176,7 +172,7 @@ namespace Torpeedo.Tests
             {
                 Client.Login(Name);
                 Assert.Equal("KACT\x02ROL\x02OWN\x02IJACT\x02", Client.Ask("B]", "", "Ce"));
-                Assert.Equal(VL64(ID) + "IJACT\x02", Client.Ask("B_", "", "Cd"));
+                Assert.Equal(V(ID) + "IJACT\x02", Client.Ask("B_", "", "Cd"));
             }
         }
 
@@ -204,7 +200,7 @@ namespace Torpeedo.Tests
         public void PublicCalls_FindMembersRightsConnectionsAndSendErrors()
         {
             int ID = TestServer.Member(out string Name, Role: 3);
-            int RoomID = TestServer.Room(Name);
+            int RoomID = TestServer.Room(Name, out _);
             userManager Users = new userManager();
             Assert.Equal(ID, Users.GetUserIDbyUsername(Name));
             Assert.Equal(ID, Users.GetbyUsername(Name).userID);

@@ -1,33 +1,21 @@
-using Torpeedo.Net;
 using Xunit;
+using static Torpeedo.Tests.TestServer;
 
 namespace Torpeedo.Tests
 {
     public class FurnitureTests
     {
-        internal static string V(int N)
-        {
-            return Encoding.encodeVL64(N);
-        }
-
-        internal static void Enter(Client Client, string Name, int Room)
-        {
-            Client.Login(Name);
-            Client.Send("FG", V(Room) + "HHH");
-            Client.Read("EY");
-        }
-
         internal static void Enter(Client Client, Client Other, string Owner, int Room)
         {
-            Enter(Client, Owner, Room);
+            Client.Enter(Owner, Room);
             TestServer.Member(out string Name);
-            Enter(Other, Name, Room);
+            Other.Enter(Name, Room);
         }
 
         internal static int NewRoom(out int OwnerID, out string Owner)
         {
             OwnerID = TestServer.Member(out Owner);
-            return TestServer.Room(Owner);
+            return TestServer.Room(Owner, out _);
         }
 
         internal static int Count(string Query, params object[] Values)
@@ -56,10 +44,10 @@ namespace Torpeedo.Tests
         {
             int ID = TestServer.Member(out string Name);
             int Floor = Item(ID, "s"), Wall = Item(ID, "i");
-            Item(ID, "s", TestServer.Room(Name));
+            Item(ID, "s", TestServer.Room(Name, out _));
             using (Client Client = new Client())
             {
-                Enter(Client, Name, TestServer.Room(Name));
+                Client.Enter(Name, TestServer.Room(Name, out _));
                 string Hand = Client.Ask("FT", "", "BL");
                 Assert.StartsWith(V(2) + V(-Floor) + V(0) + "S", Hand);
                 Assert.Contains(V(-Wall) + V(0) + "I", Hand);
@@ -76,8 +64,8 @@ namespace Torpeedo.Tests
             using (Client Client = new Client())
             using (Client Other = new Client())
             {
-                Enter(Client, Name, Room);
-                Enter(Other, Name2, Room);
+                Client.Enter(Name, Room);
+                Other.Enter(Name2, Room);
                 Assert.StartsWith(V(Floor) + V(7) + V(6) + V(7) + V(2), Told(Other, Client, "AZ", Client.B64String("-" + Floor + " 6 7 2"), "A]"));
                 Assert.Equal(1, Count("furniture WHERE id = @p0 AND roomid = @p1 AND x = 6 AND y = 7 AND rotation = 2", Floor, Room));
                 Client.Read("BL");

@@ -1,15 +1,10 @@
-using Torpeedo.Net;
 using Xunit;
+using static Torpeedo.Tests.TestServer;
 
 namespace Torpeedo.Tests
 {
     public class HelpTests
     {
-        private static string V(int n)
-        {
-            return Encoding.encodeVL64(n);
-        }
-
         private static int Faq(string Title, int Important = 0, string Content = "an answer")
         {
             return TestServer.Sql("INSERT INTO faqs (categoryid, important, title, content) VALUES (1, @p0, @p1, @p2)", Important, Title, Content);

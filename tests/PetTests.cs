@@ -1,5 +1,6 @@
 using Xunit;
 using static Torpeedo.Tests.FurnitureTests;
+using static Torpeedo.Tests.TestServer;
 
 namespace Torpeedo.Tests
 {
@@ -16,7 +17,7 @@ namespace Torpeedo.Tests
         {
             int ID = TestServer.Member(out string Name);
             int First = Pet(ID), Second = Pet(ID);
-            Pet(ID, TestServer.Room(Name));
+            Pet(ID, TestServer.Room(Name, out _));
             using (Client Client = new Client())
             {
                 Client.Login(Name);
@@ -51,7 +52,7 @@ namespace Torpeedo.Tests
             int Rex = Pet(OwnerID, Room);
             using (Client Client = new Client())
             {
-                Enter(Client, Owner, Room);
+                Client.Enter(Owner, Room);
                 Assert.Equal(V(Rex) + "rex\x02" + V(1) + V(20) + V(0) + V(100) + V(100) + V(100) + V(100) + V(100) + "0 0 FFFFFF\x02" + V(6) + V(OwnerID) + V(0) + Owner + "\x02\x02",
                     Client.Ask("ny", V(Rex), "IY"));
             }

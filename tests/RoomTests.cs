@@ -2,30 +2,12 @@ using System.Collections.Generic;
 using System.Threading;
 using Torpeedo.Net;
 using Xunit;
+using static Torpeedo.Tests.TestServer;
 
 namespace Torpeedo.Tests
 {
     public class RoomTests
     {
-        private static string V(int Value)
-        {
-            return Encoding.encodeVL64(Value);
-        }
-
-        private static int Room(string Owner, out string Name)
-        {
-            Name = TestServer.Unique("r");
-            return TestServer.Sql("INSERT INTO rooms (name, owner, description) VALUES (@p0, @p1, 'a room')", Name, Owner);
-        }
-
-        private static List<string> Enter(Client Client, string Ticket, int RoomID)
-        {
-            Client.Login(Ticket);
-            Client.Send("FG", V(RoomID) + "HHH");
-            Client.Read("EY");
-            return Client.Messages();
-        }
-
         [Fact]
         public void BW_ListsTheRoomCategories()
         {
@@ -49,7 +31,7 @@ namespace Torpeedo.Tests
             Room(Other, out string OtherName);
             using (Client Client = new Client())
             {
-                Enter(Client, Owner, First);
+                Client.Enter(Owner, First);
                 string Reply = Client.Ask("Fr", "", "GC");
                 Assert.StartsWith(V(1) + V(5) + "\x02" + V(2), Reply);
                 Assert.Contains(V(First) + "H" + FirstName + "\x02" + Owner + "\x02HI", Reply);
@@ -85,17 +67,17 @@ namespace Torpeedo.Tests
             using (Client B = new Client())
             using (Client C = new Client())
             {
-                List<string> Replies = Enter(A, Owner, ID);
+                List<string> Replies = A.Enter(Owner, ID);
                 Assert.Contains("@S", Replies);
                 Assert.Contains(Replies, Reply => Reply.StartsWith("Bf"));
                 Assert.Contains("AEmodel_a\x02" + V(ID), Replies);
                 Assert.Contains("EY" + V(7), Replies);
                 Assert.Contains("@j", Replies);
                 Assert.Contains("@o", Replies);
-                Replies = Enter(B, HolderName, ID);
+                Replies = B.Enter(HolderName, ID);
                 Assert.Contains("@j", Replies);
                 Assert.DoesNotContain("@o", Replies);
-                Replies = Enter(C, Visitor, ID);
+                Replies = C.Enter(Visitor, ID);
                 Assert.DoesNotContain("@j", Replies);
                 Assert.DoesNotContain("@o", Replies);
             }
@@ -110,8 +92,8 @@ namespace Torpeedo.Tests
             using (Client A = new Client())
             using (Client B = new Client())
             {
-                Enter(A, Visitor, ID);
-                Enter(B, Owner, ID);
+                A.Enter(Visitor, ID);
+                B.Enter(Owner, ID);
                 A.Read("@\\");
                 Assert.Contains(A.Messages(), Reply => Reply.StartsWith("@\\I" + V(OwnerID) + Owner + "\x02"));
                 B.Send("CW");
@@ -136,7 +118,7 @@ namespace Torpeedo.Tests
             int ID = Room(Owner, out string Name);
             using (Client Client = new Client())
             {
-                Enter(Client, Owner, ID);
+                Client.Enter(Owner, ID);
                 Assert.Contains(V(ID) + "H" + Name + "\x02" + Owner + "\x02HI", Client.Ask("FA", "", "GF"));
                 Assert.StartsWith(V(ID) + Name + "\u0002a room\x02HI", Client.Ask("FP", "", "GQ"));
             }
@@ -154,14 +136,14 @@ namespace Torpeedo.Tests
             using (Client A = new Client())
             using (Client B = new Client())
             {
-                Enter(A, Owner, ID);
+                A.Enter(Owner, ID);
                 A.Send("FQ", Settings);
                 A.Read("GF");
                 List<string> Replies = A.Messages();
                 Assert.Contains("GS" + V(ID), Replies);
                 Assert.Contains("GH" + V(ID), Replies);
                 Assert.Contains(Replies, Reply => Reply.StartsWith("GF") && Reply.Contains(NewName + "\x02"));
-                Enter(B, Visitor, ID);
+                B.Enter(Visitor, ID);
                 Assert.StartsWith(V(ID) + NewName + "\u0002d1\x02" + V(1) + V(2) + V(10), B.Ask("FP", "", "GQ"));
                 B.Send("FQ", V(ID) + Client.B64String("zz") + Client.B64String("zz") + "H@@" + V(5) + "HHHHH" + "AH");
                 B.Read();
@@ -179,8 +161,8 @@ namespace Torpeedo.Tests
             using (Client A = new Client())
             using (Client B = new Client())
             {
-                Enter(A, Owner, ID);
-                Enter(B, Walker, ID);
+                A.Enter(Owner, ID);
+                B.Enter(Walker, ID);
                 Thread.Sleep(600);
                 A.Read();
                 B.Read();
@@ -212,8 +194,8 @@ namespace Torpeedo.Tests
             using (Client A = new Client())
             using (Client B = new Client())
             {
-                Enter(A, Owner, ID);
-                Enter(B, Visitor, ID);
+                A.Enter(Owner, ID);
+                B.Enter(Visitor, ID);
                 B.Messages();
                 Assert.Equal("I", A.Ask("A^", "", "Ga"));
                 B.Read("Ga");
@@ -235,8 +217,8 @@ namespace Torpeedo.Tests
             using (Client A = new Client())
             using (Client B = new Client())
             {
-                Enter(A, Name, RoomID);
-                Enter(B, Other, RoomID);
+                A.Enter(Name, RoomID);
+                B.Enter(Other, RoomID);
                 B.Messages();
                 string Worn = "J" + V(1) + "XA\x02" + V(2) + "XR\x02";
                 Assert.Equal(V(4) + "XA\x02XR\x02XB\x02XC\x02" + Worn, A.Ask("B^", V(1) + Client.B64String("XA") + V(2) + Client.B64String("XR"), "Ce"));

@@ -27,6 +27,11 @@ namespace Torpeedo.Tests
             Thread.Sleep(300);
         }
 
+        public static string V(int Value)
+        {
+            return Torpeedo.Net.Encoding.encodeVL64(Value);
+        }
+
         public static string Unique(string Prefix)
         {
             return Prefix + Interlocked.Increment(ref Counter);
@@ -69,9 +74,10 @@ namespace Torpeedo.Tests
         /// <summary>
         /// A room of model a owned by that member.
         /// </summary>
-        public static int Room(string Owner)
+        public static int Room(string Owner, out string Name)
         {
-            return Sql("INSERT INTO rooms (name, owner, description) VALUES (@p0, @p1, 'a room')", Unique("room"), Owner);
+            Name = Unique("room");
+            return Sql("INSERT INTO rooms (name, owner, description) VALUES (@p0, @p1, 'a room')", Name, Owner);
         }
     }
 
@@ -158,6 +164,17 @@ namespace Torpeedo.Tests
             Send(ID, Content);
             Read(Header);
             return Messages().Find(Message => Message.StartsWith(Header))?.Substring(Header.Length);
+        }
+
+        /// <summary>
+        /// Logs in and enters the room; gives the replies up to the room's votes.
+        /// </summary>
+        public List<string> Enter(string Ticket, int RoomID)
+        {
+            Login(Ticket);
+            Send("FG", TestServer.V(RoomID) + "HHH");
+            Read("EY");
+            return Messages();
         }
 
         public void Login(string Ticket)
