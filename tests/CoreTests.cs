@@ -29,6 +29,12 @@ namespace Torpeedo.Tests
                 List<string> Replies = Client.Messages();
                 Assert.StartsWith("DA", Replies[0]);
                 Assert.Equal("G{IH", Replies[1]);
+
+                Client.SendRaw("@@");
+                Thread.Sleep(300);
+                Client.SendRaw("BCN");
+                Assert.True(Client.Read("DA"));
+                Assert.StartsWith("DA", Client.Messages()[0]);
             }
         }
 
@@ -173,6 +179,8 @@ namespace Torpeedo.Tests
                 Client.Login(Name);
                 Assert.Equal("KACT\x02ROL\x02OWN\x02IJACT\x02", Client.Ask("B]", "", "Ce"));
                 Assert.Equal(V(ID) + "IJACT\x02", Client.Ask("B_", "", "Cd"));
+                Assert.Equal("KOWN\x02ROL\u0002ACT\x02IIOWN\x02", Client.Ask("B^", V(1) + Client.B64String("OWN"), "Ce"));
+                Assert.Equal(V(ID) + "IIOWN\x02", Client.Ask("B_", "", "Cd"));
             }
         }
 
@@ -215,9 +223,10 @@ namespace Torpeedo.Tests
 
             using (DatabaseClient dbClient = Environment.GetDatabase().GetClient())
             {
-                DataTable Table = dbClient.ReadDataSet("SELECT 5 AS n UNION ALL SELECT 7").Tables[0];
-                Assert.Equal(new[] { "5", "7" }, dataHandling.dColToArray(Table.Columns[0]));
-                Assert.Equal(new[] { 5, 7 }, dataHandling.dColToArray(Table.Columns[0], null));
+                DataTable Table = dbClient.ReadDataSet("SELECT 'a' AS s, 5 AS n UNION ALL SELECT 'b', 7").Tables[0];
+                Assert.Equal(new[] { "a", "b" }, dataHandling.dColToArray(Table.Columns[0]));
+                Assert.Equal(new[] { "5", "7" }, dataHandling.dColToArray(Table.Columns[1]));
+                Assert.Equal(new[] { 5, 7 }, dataHandling.dColToArray(Table.Columns[1], null));
             }
 
             Client Client = new Client();

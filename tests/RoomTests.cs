@@ -131,7 +131,7 @@ namespace Torpeedo.Tests
             TestServer.Member(out string Visitor);
             int ID = Room(Owner, out _);
             string NewName = TestServer.Unique("n");
-            string Settings = V(ID) + Client.B64String(NewName) + Client.B64String("d1") + V(1) + "@@" + V(10) + "HHH" + V(3) + V(2) +
+            string Settings = V(ID) + Client.B64String(NewName + "\r") + Client.B64String("d\n1") + V(1) + "@@" + V(10) + "HHH" + V(3) + V(2) +
                 Client.B64String("t1") + Client.B64String("t2") + "HA";
             using (Client A = new Client())
             using (Client B = new Client())

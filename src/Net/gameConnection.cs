@@ -14,6 +14,10 @@ namespace Torpeedo.Net
         internal int connectionID;
         private Socket Socket;
         private byte[] dataBuffer;
+        /// <summary>
+        /// The start of a message whose header or body has not all arrived yet.
+        /// </summary>
+        private string restData = "";
         private clientMessage lastMessage;
         public gameMessageHandler messageHandler;
         internal Torpeedo.Habbo_Hotel.Users.User Session;
@@ -117,7 +121,7 @@ namespace Torpeedo.Net
                 int bytesReceived = Socket.EndReceive(iAr);
                 // EndReceive returns 0 when the client has closed, which gives an empty Packet.
                 string Packet = System.Text.Encoding.Default.GetString(dataBuffer, 0, bytesReceived);
-                string restPacket = Packet;
+                string restPacket = restData + Packet;
 
                 // A read that contains char 1, 2, 5 or 9, or that is empty, ends the connection
                 // before anything is handled.
@@ -141,12 +145,13 @@ namespace Torpeedo.Net
 
                 // Each message is one prefix char, a two-char B64 length, then a body of that
                 // length. If the length decodes to 5, the next message starts at index 8.
-                while (restPacket != "")
+                while (restPacket.Length >= 3)
                 {
 
-                    // A message must arrive whole in one read. A remainder shorter than its header
-                    // or body makes Substring throw, and the catch ends the connection.
+                    // A remainder shorter than its header or body is kept for the next read.
                     int messageLength = Encoding.decodeB64(restPacket.Substring(1, 2));
+                    if (restPacket.Length < messageLength + 3)
+                        break;
 
                     // Messages without the "@@" start are skipped by their length without being
                     // handled.
@@ -159,6 +164,7 @@ namespace Torpeedo.Net
                     restPacket = restPacket.Substring(messageLength + 3);
                     
                 }
+                restData = restPacket;
                 // The next read starts only after every message in this read has been handled.
                 Socket.BeginReceive(dataBuffer, 0, dataBuffer.Length, SocketFlags.None,
                     new AsyncCallback(dataArrival), null);

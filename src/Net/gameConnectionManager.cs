@@ -14,7 +14,8 @@ namespace Torpeedo.Net
         static private Socket Listener;
         static private int maxConnections, connectionCounter = 0;
         /// <summary>
-        /// Shared by Listen and the accept callback, which runs on a thread-pool thread.
+        /// Shared by Listen, the accept callback and the connections' own threads; changed and
+        /// looked up only under a lock on it.
         /// </summary>
         static private Dictionary<int, gameConnection> Connections;
 
@@ -91,7 +92,8 @@ namespace Torpeedo.Net
                 // before construction, so a failed construction skips that ID.
                 connectionCounter++;
                 gameConnection newConnection = new gameConnection(connectionCounter, newClient);
-                Connections.Add(newConnection.connectionID, newConnection);
+                lock (Connections)
+                    Connections.Add(newConnection.connectionID, newConnection);
                 newConnection.Start();
 
                 Environment.GetLog().writeLine("Created connection (" + newConnection.connectionID + ") for "
@@ -105,14 +107,17 @@ namespace Torpeedo.Net
 
         static public void endConnection(gameConnection Connection)
         {
-            // Send and receive failures can both call this; the key check makes sure the socket is
-            // closed and removed only once.
-            if (Connections.ContainsKey(Connection.connectionID))
+            // Send and receive failures can both call this, from different threads; the key check
+            // under the lock makes sure the socket is closed and removed only once.
+            lock (Connections)
             {
-                Environment.GetLog().writeLine("Ended connection " + Connection.connectionID +
-                    "["+Connection.IP+"]");
-                Connection.Close(SocketShutdown.Both);
-                Connections.Remove(Connection.connectionID);
+                if (Connections.ContainsKey(Connection.connectionID))
+                {
+                    Environment.GetLog().writeLine("Ended connection " + Connection.connectionID +
+                        "["+Connection.IP+"]");
+                    Connection.Close(SocketShutdown.Both);
+                    Connections.Remove(Connection.connectionID);
+                }
             }
         }
 
@@ -120,10 +125,13 @@ namespace Torpeedo.Net
         static public gameConnection getConnection(int connectionID)
         {
             // Returns null for an unknown or already ended ID.
-            if (Connections.ContainsKey(connectionID))
-                return Connections[connectionID];
-            else
-                return null;
+            lock (Connections)
+            {
+                if (Connections.ContainsKey(connectionID))
+                    return Connections[connectionID];
+                else
+                    return null;
+            }
         }
     }
 }

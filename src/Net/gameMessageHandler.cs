@@ -734,12 +734,12 @@ namespace Torpeedo.Net
 
                     int roomID = Encoding.decodeB64(Message.Content.Substring(Encoding.encodeVL64(Room.RoomID).Length, 2));
 
-                    Room.RoomName = Message.Content.Substring(Encoding.encodeVL64(Room.RoomID).Length + 2, roomID);
+                    Room.RoomName = Torpeedo.Specialized.SpecialFilters.FilterChars("2,9,10,13", Message.Content.Substring(Encoding.encodeVL64(Room.RoomID).Length + 2, roomID));
                     Message.Content = Message.Content.Substring(Encoding.encodeVL64(Room.RoomID).Length + 2 + roomID);
 
                     int roomDescLength = Encoding.decodeB64(Message.Content.Substring(0, 2));
 
-                    Room.RoomDescription = Message.Content.Substring(2, roomDescLength);
+                    Room.RoomDescription = Torpeedo.Specialized.SpecialFilters.FilterChars("2,9,10,13", Message.Content.Substring(2, roomDescLength));
                     Message.Content = Message.Content.Substring(2 + roomDescLength);
 
                     Room.RoomStatus = Encoding.decodeVL64(Message.Content);
@@ -968,7 +968,8 @@ namespace Torpeedo.Net
                         serverMessage1.appendChar(2);
                     }
 
-                    roomInstance.RoomBroadcast(serverMessage1);//Use broadcast!
+                    if (user.inRoom)
+                        roomInstance.RoomBroadcast(serverMessage1);//Use broadcast!
 
                     break;
 

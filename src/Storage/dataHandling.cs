@@ -18,7 +18,7 @@ namespace Torpeedo.Storage
             for (int i = 0; i < returnArray.Length; i++)
             {
                 // Convert.ToString turns DBNull into an empty string.
-                returnArray[i] = Convert.ToString(dCol.Table.Rows[i][0]);
+                returnArray[i] = Convert.ToString(dCol.Table.Rows[i][dCol]);
             }
             return returnArray;
         }
@@ -34,7 +34,7 @@ namespace Torpeedo.Storage
             {
                 // Convert.ToInt32 throws InvalidCastException on DBNull, and FormatException on
                 // text that is not a number.
-                returnArray[i] = Convert.ToInt32(dCol.Table.Rows[i][0]);
+                returnArray[i] = Convert.ToInt32(dCol.Table.Rows[i][dCol]);
             }
             return returnArray;
         }
