@@ -135,9 +135,9 @@ namespace Torpeedo.Net
                     //Our login, cache it.
                     string AuthTicket = Message.Content.Substring(2);
                     this.UserManager = new userManager();
-                    byte ID = this.UserManager.UserLogin(AuthTicket);
+                    byte LoginResult = this.UserManager.UserLogin(AuthTicket);
 
-                    if (ID == 0)
+                    if (LoginResult == 0)
                     {
                         //It exists!
                         this.user = this.UserManager.GetUser(AuthTicket);
@@ -172,9 +172,9 @@ namespace Torpeedo.Net
                         serverMessage1 = new serverMessage("HS");
                         Connection.sendMessage(serverMessage1);
                     }
-                    else if (ID == 1)
+                    else if (LoginResult == 1)
                         gameConnectionManager.endConnection(Connection); //account doesnt exist!!
-                    else if (ID == 2)
+                    else if (LoginResult == 2)
                     {
                         user = UserManager.GetUser(AuthTicket);
 
@@ -732,10 +732,10 @@ namespace Torpeedo.Net
                     if (!settingsUser.HasRights && !settingsUser.HasAdmin)
                         break;
 
-                    int roomID = Encoding.decodeB64(Message.Content.Substring(Encoding.encodeVL64(Room.RoomID).Length, 2));
+                    int roomNameLength = Encoding.decodeB64(Message.Content.Substring(Encoding.encodeVL64(Room.RoomID).Length, 2));
 
-                    Room.RoomName = Torpeedo.Specialized.SpecialFilters.FilterChars("2,9,10,13", Message.Content.Substring(Encoding.encodeVL64(Room.RoomID).Length + 2, roomID));
-                    Message.Content = Message.Content.Substring(Encoding.encodeVL64(Room.RoomID).Length + 2 + roomID);
+                    Room.RoomName = Torpeedo.Specialized.SpecialFilters.FilterChars("2,9,10,13", Message.Content.Substring(Encoding.encodeVL64(Room.RoomID).Length + 2, roomNameLength));
+                    Message.Content = Message.Content.Substring(Encoding.encodeVL64(Room.RoomID).Length + 2 + roomNameLength);
 
                     int roomDescLength = Encoding.decodeB64(Message.Content.Substring(0, 2));
 
@@ -817,13 +817,13 @@ namespace Torpeedo.Net
                     int WallItemID = Int32.Parse(WallitemString.Split(' ')[0]);
                     WallItemID += (WallItemID * -2);
 
-                    CatalogueItem IName = CatalogueItem.Parse(Catalogue.getRowForTemplateID(Catalogue.getTemplateFromID(WallItemID, true, true)));
+                    CatalogueItem PlacedItem = CatalogueItem.Parse(Catalogue.getRowForTemplateID(Catalogue.getTemplateFromID(WallItemID, true, true)));
                     RoomUser placingUser = roomInstance.GetUser(user);
 
                     if (!placingUser.HasRights && !placingUser.HasAdmin)
                         break;
 
-                    if (IName.Type != "i")
+                    if (PlacedItem.Type != "i")
                     {
                         string[] stringArray = Message.Content.Split(' ');
                         int x = int.Parse(stringArray[1]);
