@@ -844,18 +844,18 @@ namespace Torpeedo.Net
                     break;
 
                 case "AI":
-                    int i = Encoding.decodeVL64(Message.Content);
-                    int x1 = Encoding.decodeVL64(Message.Content.Substring(Encoding.encodeVL64(i).Length));
-                    int y1 = Encoding.decodeVL64(Message.Content.Substring(Encoding.encodeVL64(i).Length + Encoding.encodeVL64(x1).Length));
-                    int rotation = Encoding.decodeVL64(Message.Content.Substring(Encoding.encodeVL64(i).Length + Encoding.encodeVL64(x1).Length + Encoding.encodeVL64(y1).Length));
+                    int FloorItemID = Encoding.decodeVL64(Message.Content);
+                    int x1 = Encoding.decodeVL64(Message.Content.Substring(Encoding.encodeVL64(FloorItemID).Length));
+                    int y1 = Encoding.decodeVL64(Message.Content.Substring(Encoding.encodeVL64(FloorItemID).Length + Encoding.encodeVL64(x1).Length));
+                    int rotation = Encoding.decodeVL64(Message.Content.Substring(Encoding.encodeVL64(FloorItemID).Length + Encoding.encodeVL64(x1).Length + Encoding.encodeVL64(y1).Length));
 
-                    RoomUser u = roomInstance.GetUser(user);
+                    RoomUser movingUser = roomInstance.GetUser(user);
 
-                    if (u.HasRights || u.HasAdmin)
-                        roomInstance.Interactor.RequestMoveFloorItem(user, i, x1, y1, rotation, false, Connection.connectionID);
+                    if (movingUser.HasRights || movingUser.HasAdmin)
+                        roomInstance.Interactor.RequestMoveFloorItem(user, FloorItemID, x1, y1, rotation, false, Connection.connectionID);
                     else
                         //If they are not allowed, then send the item back to its old position!
-                        roomInstance.Interactor.SendFurniMovement(false, false, i, Connection.connectionID);
+                        roomInstance.Interactor.SendFurniMovement(false, false, FloorItemID, Connection.connectionID);
                     break;
 
                 case "AC":

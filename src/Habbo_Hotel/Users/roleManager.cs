@@ -67,10 +67,10 @@ namespace Torpeedo.Habbo_Hotel.Users
                 // No DISTINCT, so a fuse listed under two roles up to roleID appears twice in the
                 // list.
                 DataTable roleSet = dbClient.ReadDataSet("SELECT fuse FROM torpeedo_roles WHERE role <= @roleid").Tables[0];
-                foreach (DataRow RoleQuery in roleSet.Rows)
+                foreach (DataRow RoleRow in roleSet.Rows)
                 {
 
-                    Rights.Add(RoleQuery["fuse"].ToString());
+                    Rights.Add(RoleRow["fuse"].ToString());
                 }
             }
 
