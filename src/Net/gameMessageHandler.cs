@@ -547,7 +547,7 @@ namespace Torpeedo.Net
                     break;
 
                 case "Fb":
-                    int FAQID = Encoding.decodeVL64(Message.Content.Substring(0));
+                    int FAQID = Encoding.decodeVL64(Message.Content);
 
                     FAQ FAQ1 = FAQManager.getFAQ(FAQID);
 
@@ -859,7 +859,7 @@ namespace Torpeedo.Net
                     break;
 
                 case "AC":
-                    int closetID = Encoding.decodeVL64(Message.Content.Substring(0));
+                    int closetID = Encoding.decodeVL64(Message.Content);
                     int itemID1 = Encoding.decodeVL64(Message.Content.Substring(Encoding.encodeVL64(closetID).Length));
 
                     if (roomUser.HasAdmin)
@@ -874,7 +874,7 @@ namespace Torpeedo.Net
                     break;
 
                 case "AK":
-                    int x2 = Encoding.decodeVL64(Message.Content.Substring(0));
+                    int x2 = Encoding.decodeVL64(Message.Content);
                     int y2 = Encoding.decodeVL64(Message.Content.Substring(Encoding.encodeVL64(x2).Length));
 
                     roomInstance.Interactor.RequestMovePlayer(user, x2, y2, null, false);
@@ -1086,13 +1086,13 @@ namespace Torpeedo.Net
                     {
                         serverMessage1.appendWiredVL64(OwnedPet.PetID);
                         serverMessage1.Append(OwnedPet.PetName);
-                        serverMessage1.appendChar((char)2);
+                        serverMessage1.appendChar(2);
                         serverMessage1.Append(OwnedPet.PetType);
                         serverMessage1.appendChar(32);
                         serverMessage1.Append(OwnedPet.PetRace);
                         serverMessage1.appendChar(32);
                         serverMessage1.Append(OwnedPet.PetColour);
-                        serverMessage1.appendChar((char)2);
+                        serverMessage1.appendChar(2);
                         serverMessage1.appendWiredVL64(OwnedPet.PetType);
                     }
 
