@@ -139,7 +139,7 @@ namespace Torpeedo.Net
                     // The reply ends with a NUL char. Anything else in the same read as the
                     // request is dropped.
                     sendMessage("<?xml version=\"1.0\"?>\r\n<!DOCTYPE cross-domain-policy SYSTEM \"/xml/dtds/cross-domain-policy.dtd\">\r\n<cross-domain-policy>\r\n <allow-access-from domain=\"*\" to-ports=\"1-40000\" />\r\n</cross-domain-policy>" + Convert.ToChar(0));
-                    Environment.GetLog().writeInformation("Sent XLM cross-domain-policy file to connection [" + connectionID + "].");
+                    Environment.GetLog().writeInformation("Sent XML cross-domain-policy file to connection [" + connectionID + "].");
                     restPacket = "";
                 }
 
