@@ -812,12 +812,12 @@ namespace Torpeedo.Net
                     break;
 
                 case "AZ":
-                    string WallitemString = Message.Content.Substring(2);
+                    string PlacedItemString = Message.Content.Substring(2);
 
-                    int WallItemID = Int32.Parse(WallitemString.Split(' ')[0]);
-                    WallItemID += (WallItemID * -2);
+                    int PlacedItemID = Int32.Parse(PlacedItemString.Split(' ')[0]);
+                    PlacedItemID += (PlacedItemID * -2);
 
-                    CatalogueItem PlacedItem = CatalogueItem.Parse(Catalogue.getRowForTemplateID(Catalogue.getTemplateFromID(WallItemID, true, true)));
+                    CatalogueItem PlacedItem = CatalogueItem.Parse(Catalogue.getRowForTemplateID(Catalogue.getTemplateFromID(PlacedItemID, true, true)));
                     RoomUser placingUser = roomInstance.GetUser(user);
 
                     if (!placingUser.HasRights && !placingUser.HasAdmin)
@@ -830,12 +830,12 @@ namespace Torpeedo.Net
                         int y = int.Parse(stringArray[2]);
                         int direction = int.Parse(stringArray[3]);
 
-                        roomInstance.Interactor.RequestMoveFloorItem(user, WallItemID, x, y, direction, true, Connection.connectionID);
+                        roomInstance.Interactor.RequestMoveFloorItem(user, PlacedItemID, x, y, direction, true, Connection.connectionID);
                     }
                     else
                     {
-                        string wallpos = Message.Content.Substring(4 + WallItemID.ToString().Length);
-                        roomInstance.Interactor.RequestMoveWallItem(WallItemID, wallpos, user, true, Connection.connectionID);
+                        string wallpos = Message.Content.Substring(4 + PlacedItemID.ToString().Length);
+                        roomInstance.Interactor.RequestMoveWallItem(PlacedItemID, wallpos, user, true, Connection.connectionID);
                     }
 
                     if (user.inRoom)//EntityRemove!
